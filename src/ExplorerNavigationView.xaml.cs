@@ -1,4 +1,3 @@
-using MagixHubIntegration;
 using Microsoft.Web.WebView2.Wpf;
 using CalsaVel.MediaSoftware.FileExplorer;
 using System;

@@ -1,5 +1,3 @@
-using CalsaVel.Vegas.UnifiedExplorer.FileSystem;
-using CalsaVel.Vegas.UnifiedExplorer.Shared;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -256,7 +254,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
         void NotifySortBy(string sortBy, string sortDirection)
         {
-            ExplorerContentView.SortBy(sortBy);
+            ExplorerContentView.SortBy(sortBy, sortDirection);
         }
 
         private void RadioMenuItem_Click(object sender, RoutedEventArgs e)

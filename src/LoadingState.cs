@@ -1,0 +1,4 @@
+namespace CalsaVel.Vegas.UnifiedExplorer
+{
+    public enum LoadingState { None, Loading, Ready }
+}
