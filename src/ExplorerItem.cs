@@ -326,7 +326,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                 // and repopulates its children.
                 if (IsSelected)
                 {
-                    Windows.Navigation.RefreshTreeView(this);
+                    ExplorerUserControl.Windows.Navigation.RefreshTreeView(this);
                 }
                 else
                 {
