@@ -10,7 +10,8 @@ namespace CalsaVel.MediaSoftware.FileExplorer
     public static class LinkHelper
     {
         /// <summary>
-        /// The local target path of a shell link (.lnk) file, read from its link info.
+        /// The local target path of a shell link (.lnk) file, read from its link info; a link without one
+        /// throws.
         /// </summary>
         public static string ResolveShortcut(string path)
         {
@@ -19,7 +20,7 @@ namespace CalsaVel.MediaSoftware.FileExplorer
             int offset = 0x4C;
             if ((flags & 0x1) != 0)
                 offset += 2 + BitConverter.ToUInt16(data, offset);
-            if ((flags & 0x2) == 0)
+            if ((flags & 0x2) == 0 || (BitConverter.ToInt32(data, offset + 0x8) & 0x1) == 0)
                 throw new InvalidDataException("The shortcut holds no target path: " + path);
 
             int basePath = offset + BitConverter.ToInt32(data, offset + 0x10);
