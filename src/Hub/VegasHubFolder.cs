@@ -40,7 +40,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
 
         /// <summary>
         /// The contents of a container, each with the path of its local copy, then the files of the
-        /// local folder that are no content (with no content).
+        /// local folder that match no content, each with a null content.
         /// </summary>
         internal static IEnumerable<(HubContent Content, string Path)> FilesOf(Guid containerId, string folder)
         {
