@@ -24,6 +24,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer.Tests
             MediaInfoLoader.Enqueue(second);
             MediaInfoLoader.Enqueue(third);
             MediaInfoLoader.RaisePriority(third);
+            MediaInfoLoader.RaisePriority(() => order.Add("never queued"));
             blocker.Set();
             Assert.True(ran.Wait(5000) && ran.Wait(5000) && ran.Wait(5000));
             Assert.Equal(new[] { "third", "first", "second" }, order);
