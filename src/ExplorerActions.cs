@@ -87,17 +87,19 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
         /// <summary>
         /// Creates destination and copies the folder's files into it, and its subfolders too when
-        /// recursive.
+        /// recursive. What the folder holds is taken first, so a folder copied into itself is copied once.
         /// </summary>
         public static void CopyDirectory(string source, string destination, bool recursive)
         {
             var directory = new DirectoryInfo(source);
+            FileInfo[] files = directory.GetFiles();
+            DirectoryInfo[] subDirectories = directory.GetDirectories();
             Directory.CreateDirectory(destination);
-            foreach (FileInfo file in directory.GetFiles())
+            foreach (FileInfo file in files)
                 file.CopyTo(Path.Combine(destination, file.Name));
             if (recursive)
             {
-                foreach (DirectoryInfo subDirectory in directory.GetDirectories())
+                foreach (DirectoryInfo subDirectory in subDirectories)
                     CopyDirectory(subDirectory.FullName, Path.Combine(destination, subDirectory.Name), true);
             }
         }

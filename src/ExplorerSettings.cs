@@ -14,7 +14,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         public static ExplorerSettings Instance { get; private set; } = new ExplorerSettings();
 
         /// <summary>This explorer's folder under the user's application data.</summary>
-        public static string SettingsPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "UnifiedExplorer");
+        public static string SettingsPath { get; internal set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "UnifiedExplorer");
 
         private static string FilePath => Path.Combine(SettingsPath, FileName);
 
@@ -36,7 +36,8 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         public static void Reset()
         {
             Instance = new ExplorerSettings();
-            File.Delete(FilePath);
+            if (File.Exists(FilePath))
+                File.Delete(FilePath);
         }
     }
 }

@@ -38,11 +38,18 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                     info.Width = video.VideoWidth;
                     info.Height = video.VideoHeight;
                     info.Format = video.Description;
+                    if (video is TagLib.Mpeg.VideoHeader header)
+                        info.FrameRate = header.VideoFrameRate;
                     if (properties.Duration.TotalSeconds > 0)
                     {
                         info.BitRate = (int)(new FileInfo(path).Length * 8 / properties.Duration.TotalSeconds / 1000);
                         info.BitRateString = $"{info.BitRate} kbps";
                     }
+                }
+                else if (properties.PhotoWidth > 0)
+                {
+                    info.Width = properties.PhotoWidth;
+                    info.Height = properties.PhotoHeight;
                 }
 
                 IAudioCodec audio = properties.Codecs.OfType<IAudioCodec>().FirstOrDefault();

@@ -40,7 +40,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer.Tests
         }
 
         [Fact]
-        public void CreatorReadsWaveAndRefusesOtherFiles()
+        public void CreatorReadsWaveAndPictureAndRefusesOtherFiles()
         {
             string folder = Directory.CreateTempSubdirectory().FullName;
             string wave = Path.Combine(folder, "tone.wav");
@@ -62,6 +62,8 @@ namespace CalsaVel.Vegas.UnifiedExplorer.Tests
                 writer.Write(dataLength);
                 writer.Write(new byte[dataLength]);
             }
+            string picture = Path.Combine(folder, "frame.jpg");
+            File.WriteAllBytes(picture, new byte[] { 0xFF, 0xD8, 0xFF, 0xC0, 0, 11, 8, 0, 48, 0, 64, 1, 1, 0x11, 0, 0xFF, 0xD9 });
             string text = Path.Combine(folder, "notes.mp4");
             File.WriteAllText(text, "not a video");
 
@@ -72,6 +74,9 @@ namespace CalsaVel.Vegas.UnifiedExplorer.Tests
             Assert.Equal(seconds * 1000, info.Duration);
             Assert.Equal(16, info.BitDepth);
             Assert.Null(info.Width);
+            var pictureInfo = MediaInfoCreator.Create(picture);
+            Assert.Equal(64, pictureInfo.Width);
+            Assert.Equal(48, pictureInfo.Height);
             Assert.Null(MediaInfoCreator.Create(text));
         }
     }

@@ -13,7 +13,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer.Tests
         }
 
         [Fact]
-        public void CopyDirectoryCopiesSubfoldersOnlyWhenRecursive()
+        public void CopyDirectoryCopiesSubfoldersOnlyWhenRecursiveAndIntoItselfOnce()
         {
             string source = Directory.CreateTempSubdirectory().FullName;
             Directory.CreateDirectory(Path.Combine(source, "a", "b"));
@@ -27,6 +27,10 @@ namespace CalsaVel.Vegas.UnifiedExplorer.Tests
             Assert.Equal("deep", File.ReadAllText(Path.Combine(target, "all", "a", "b", "deep.txt")));
             Assert.Equal("top", File.ReadAllText(Path.Combine(target, "flat", "top.txt")));
             Assert.Empty(Directory.GetDirectories(Path.Combine(target, "flat")));
+
+            ExplorerActions.CopyDirectory(source, Path.Combine(source, "copy"), true);
+            Assert.Equal("deep", File.ReadAllText(Path.Combine(source, "copy", "a", "b", "deep.txt")));
+            Assert.False(Directory.Exists(Path.Combine(source, "copy", "copy")));
         }
     }
 }

@@ -11,6 +11,9 @@ namespace CalsaVel.Vegas.UnifiedExplorer.Tests
         [Fact]
         public void SettingsKeepAutoArchiveAndResetRestoresTheDefault()
         {
+            ExplorerSettings.SettingsPath = Path.Combine(Directory.CreateTempSubdirectory().FullName, "not made yet");
+            ExplorerSettings.Reset();
+
             ExplorerSettings.Instance.IsAutoArchiveEnabled = true;
             ExplorerSettings.Save();
             ExplorerSettings.Reset();

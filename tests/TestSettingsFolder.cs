@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 
@@ -7,13 +6,12 @@ namespace CalsaVel.Vegas.UnifiedExplorer.Tests
     internal static class TestSettingsFolder
     {
         /// <summary>
-        /// Points the user's configuration folder, and with it ExplorerSettings.SettingsPath, at a new
-        /// temporary folder before any test runs.
+        /// Points ExplorerSettings.SettingsPath at a new temporary folder before any test runs.
         /// </summary>
         [ModuleInitializer]
         internal static void Initialize()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName);
+            ExplorerSettings.SettingsPath = Directory.CreateTempSubdirectory().FullName;
         }
     }
 }
