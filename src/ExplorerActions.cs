@@ -13,10 +13,10 @@ namespace CalsaVel.Vegas.UnifiedExplorer
     /// </summary>
     public static class ExplorerActions
     {
-        private static List<ExplorerItem> s_rememberedItems = new List<ExplorerItem>();
-        private static bool s_isCut;
+        private static List<ExplorerItem> S_RememberedItems = new List<ExplorerItem>();
+        private static bool S_IsCut;
 
-        public static bool CanPaste => s_rememberedItems.Count > 0;
+        public static bool CanPaste => S_RememberedItems.Count > 0;
 
         public static void AddToTimeline(List<ExplorerItem> items) => ExplorerUserControl.Windows.Vegas?.AddMediaToTimeline(items.Select(item => item.Location).ToList());
 
@@ -32,9 +32,12 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
         /// <summary>
         /// Opens the system file browser at the item: a folder opened, a file selected in its folder.
+        /// A hub folder's local folder is made first, as it may not exist before its first sync.
         /// </summary>
         public static void OpenInExplorer(ExplorerItem item)
         {
+            if (item.Impl is IHubItemImpl && item.IsFolder)
+                Directory.CreateDirectory(item.Location);
             Process.Start("explorer.exe", item.IsFile ? $"/select,\"{item.Location}\"" : $"\"{item.Location}\"");
         }
 
@@ -49,8 +52,8 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
         private static void Remember(List<ExplorerItem> items, bool isCut)
         {
-            s_rememberedItems = new List<ExplorerItem>(items);
-            s_isCut = isCut;
+            S_RememberedItems = new List<ExplorerItem>(items);
+            S_IsCut = isCut;
         }
 
         /// <summary>
@@ -59,11 +62,11 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         /// </summary>
         public static void PasteFilesOrFolder(ExplorerItem target, out ExplorerItem source, Action onFinished)
         {
-            List<ExplorerItem> items = s_rememberedItems;
-            bool isCut = s_isCut;
+            List<ExplorerItem> items = S_RememberedItems;
+            bool isCut = S_IsCut;
             source = isCut ? items.FirstOrDefault()?.Parent : null;
             if (isCut)
-                s_rememberedItems = new List<ExplorerItem>();
+                S_RememberedItems = new List<ExplorerItem>();
 
             Action itemFinished = WhenAllFinished(items.Count, onFinished);
             foreach (ExplorerItem item in items)

@@ -17,12 +17,12 @@ namespace CalsaVel.Vegas.UnifiedExplorer
             public string Path { get; set; }
         }
 
-        private static Favorites s_instance;
+        private static Favorites S_Instance;
 
         private static string FilePath => Path.Combine(ExplorerSettings.SettingsPath, "Favorites.json");
 
         /// <summary>Loaded from its file on first use.</summary>
-        public static Favorites Instance => s_instance ??= Load();
+        public static Favorites Instance => S_Instance ??= Load();
 
         public List<Favorite> Items { get; private set; }
 

@@ -10,18 +10,18 @@ namespace CalsaVel.Vegas.UnifiedExplorer
     /// </summary>
     public static class MediaInfoLoader
     {
-        private static readonly LinkedList<Action> s_jobs = new LinkedList<Action>();
-        private static Thread s_worker;
+        private static readonly LinkedList<Action> S_Jobs = new LinkedList<Action>();
+        private static Thread S_Worker;
 
         public static void Initialize()
         {
-            lock (s_jobs)
+            lock (S_Jobs)
             {
-                if (s_worker != null)
+                if (S_Worker != null)
                     return;
 
-                s_worker = new Thread(Run) { IsBackground = true, Name = nameof(MediaInfoLoader) };
-                s_worker.Start();
+                S_Worker = new Thread(Run) { IsBackground = true, Name = nameof(MediaInfoLoader) };
+                S_Worker.Start();
             }
         }
 
@@ -30,20 +30,20 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         /// </summary>
         public static void Shutdown()
         {
-            lock (s_jobs)
+            lock (S_Jobs)
             {
-                s_jobs.Clear();
-                s_worker = null;
-                Monitor.PulseAll(s_jobs);
+                S_Jobs.Clear();
+                S_Worker = null;
+                Monitor.PulseAll(S_Jobs);
             }
         }
 
         public static void Enqueue(Action job)
         {
-            lock (s_jobs)
+            lock (S_Jobs)
             {
-                s_jobs.AddLast(job);
-                Monitor.PulseAll(s_jobs);
+                S_Jobs.AddLast(job);
+                Monitor.PulseAll(S_Jobs);
             }
         }
 
@@ -52,13 +52,13 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         /// </summary>
         public static void RaisePriority(Action job)
         {
-            lock (s_jobs)
+            lock (S_Jobs)
             {
-                LinkedListNode<Action> node = s_jobs.Find(job);
+                LinkedListNode<Action> node = S_Jobs.Find(job);
                 if (node != null)
                 {
-                    s_jobs.Remove(node);
-                    s_jobs.AddFirst(node);
+                    S_Jobs.Remove(node);
+                    S_Jobs.AddFirst(node);
                 }
             }
         }
@@ -68,14 +68,14 @@ namespace CalsaVel.Vegas.UnifiedExplorer
             while (true)
             {
                 Action job;
-                lock (s_jobs)
+                lock (S_Jobs)
                 {
-                    while (s_worker == Thread.CurrentThread && s_jobs.Count == 0)
-                        Monitor.Wait(s_jobs);
-                    if (s_worker != Thread.CurrentThread)
+                    while (S_Worker == Thread.CurrentThread && S_Jobs.Count == 0)
+                        Monitor.Wait(S_Jobs);
+                    if (S_Worker != Thread.CurrentThread)
                         return;
-                    job = s_jobs.First.Value;
-                    s_jobs.RemoveFirst();
+                    job = S_Jobs.First.Value;
+                    S_Jobs.RemoveFirst();
                 }
                 job();
             }

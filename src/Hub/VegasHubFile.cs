@@ -142,12 +142,15 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
         }
 
         /// <summary>
-        /// Online: deletes the content from the hub. Otherwise: deletes the local copy.
+        /// Online: deletes the content from the hub. Otherwise: deletes the local copy, where there is one.
         /// </summary>
         void IHubItemImpl.Delete(bool online, Action onFinished)
         {
             if (!online)
-                File.Delete(LocalPath);
+            {
+                if (File.Exists(LocalPath))
+                    File.Delete(LocalPath);
+            }
             else if (m_content != null)
                 HubStore.DeleteContent(m_content.Id);
             onFinished();

@@ -92,12 +92,14 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
         }
 
         /// <summary>
-        /// Downloads the files that are only online, then calls onFinished on the calling thread.
-        /// Conflicted files are left to ResolveUp and ResolveDown.
+        /// Downloads the files that are only online, then reports the container as changed, so that
+        /// every file shows its state again, and calls onFinished on the calling thread. Conflicted
+        /// files are left to ResolveUp and ResolveDown.
         /// </summary>
         protected async void Download(Action onFinished)
         {
             await HubStore.Download(FilesIn(HubSyncState.Online).Select(f => f.Content.Id), LocalFolder);
+            HubStore.ReportChanged(m_container.Id);
             onFinished();
         }
 

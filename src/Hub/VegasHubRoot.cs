@@ -150,7 +150,24 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
 
         void IExplorerItemImpl.Move(IExplorerItemImpl source, Action onFinished) => onFinished();
         void IExplorerItemImpl.Copy(IExplorerItemImpl source, Action onFinished) => onFinished();
-        void IExplorerItemImpl.Synchronize(Action onFinished) => onFinished();
+
+        /// <summary>
+        /// Syncs each of the hub's containers, then calls onFinished.
+        /// </summary>
+        void IExplorerItemImpl.Synchronize(Action onFinished)
+        {
+            List<HubContainer> containers = HubStore.GetContainers(Guid.Empty);
+            int left = containers.Count;
+            if (left == 0)
+                onFinished();
+            foreach (HubContainer container in containers)
+                (CreateFolder(container) as IExplorerItemImpl).Synchronize(() =>
+                {
+                    if (--left == 0)
+                        onFinished();
+                });
+        }
+
         void IExplorerItemImpl.Properties(Action onFinished) => onFinished();
         void IExplorerItemImpl.Upload(Action onFinished) => onFinished();
         bool IExplorerItemImpl.Represents(object item) => item == this;

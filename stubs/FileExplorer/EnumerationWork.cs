@@ -22,16 +22,16 @@ namespace CalsaVel.MediaSoftware.FileExplorer
             public FileSystemNode Node { get; set; }
         }
 
-        private static BlockingCollection<Action> s_jobs;
+        private static BlockingCollection<Action> S_Jobs;
 
         public static Dispatcher UIDispatcher { get; set; }
 
         public static void Initialize()
         {
-            if (s_jobs != null)
+            if (S_Jobs != null)
                 return;
 
-            var jobs = s_jobs = new BlockingCollection<Action>();
+            var jobs = S_Jobs = new BlockingCollection<Action>();
             new Thread(() =>
             {
                 foreach (Action job in jobs.GetConsumingEnumerable())
@@ -41,8 +41,8 @@ namespace CalsaVel.MediaSoftware.FileExplorer
 
         public static void Quit()
         {
-            s_jobs?.CompleteAdding();
-            s_jobs = null;
+            S_Jobs?.CompleteAdding();
+            S_Jobs = null;
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace CalsaVel.MediaSoftware.FileExplorer
 
         private static void Add(Func<Action> job)
         {
-            s_jobs?.Add(() =>
+            S_Jobs?.Add(() =>
             {
                 Action callback = job();
                 UIDispatcher?.BeginInvoke(callback);

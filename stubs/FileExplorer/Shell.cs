@@ -53,7 +53,7 @@ namespace CalsaVel.MediaSoftware.FileExplorer
 
     public static class LibraryDiscovery
     {
-        private static readonly Library[] s_libraries = new[]
+        private static readonly Library[] S_Libraries = new[]
         {
             Environment.SpecialFolder.MyVideos, Environment.SpecialFolder.MyMusic,
             Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyDocuments,
@@ -64,7 +64,7 @@ namespace CalsaVel.MediaSoftware.FileExplorer
         /// </summary>
         public static Library FindLibrary(string path)
         {
-            return s_libraries.FirstOrDefault(library => path.StartsWith(library.Path.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
+            return S_Libraries.FirstOrDefault(library => path.StartsWith(library.Path.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

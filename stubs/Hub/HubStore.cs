@@ -41,10 +41,10 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
             public List<HubContent> Contents { get; set; } = new List<HubContent>();
         }
 
-        private static readonly object s_lock = new object();
-        private static readonly List<(Guid ContainerId, string Path)> s_uploads = new List<(Guid, string)>();
-        private static readonly HashSet<Guid> s_downloading = new HashSet<Guid>();
-        private static readonly Index s_index = Load();
+        private static readonly object S_Lock = new object();
+        private static readonly List<(Guid ContainerId, string Path)> S_Uploads = new List<(Guid, string)>();
+        private static readonly HashSet<Guid> S_Downloading = new HashSet<Guid>();
+        private static readonly Index S_Index = Load();
 
         /// <summary>
         /// Raised, outside any lock and on the thread that made the change, with the id of what the
@@ -65,35 +65,35 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
         /// <summary>The containers under parentId; Guid.Empty gives the default containers.</summary>
         public static List<HubContainer> GetContainers(Guid parentId)
         {
-            lock (s_lock)
-                return s_index.Containers.Where(c => c.ParentId == parentId).ToList();
+            lock (S_Lock)
+                return S_Index.Containers.Where(c => c.ParentId == parentId).ToList();
         }
 
         public static HubContainer GetContainer(Guid id)
         {
-            lock (s_lock)
-                return s_index.Containers.FirstOrDefault(c => c.Id == id);
+            lock (S_Lock)
+                return S_Index.Containers.FirstOrDefault(c => c.Id == id);
         }
 
         public static List<HubContent> GetContents(Guid containerId)
         {
-            lock (s_lock)
-                return s_index.Contents.Where(c => c.ContainerId == containerId).ToList();
+            lock (S_Lock)
+                return S_Index.Contents.Where(c => c.ContainerId == containerId).ToList();
         }
 
         public static HubContent GetContent(Guid id)
         {
-            lock (s_lock)
-                return s_index.Contents.FirstOrDefault(c => c.Id == id);
+            lock (S_Lock)
+                return S_Index.Contents.FirstOrDefault(c => c.Id == id);
         }
 
         public static HubContainer CreateContainer(Guid parentId, string name, HubContainerId kind)
         {
             var container = new HubContainer { Id = Guid.NewGuid(), Name = name, Kind = kind, ParentId = parentId };
             Directory.CreateDirectory(GetOnlineFolder(container.Id));
-            lock (s_lock)
+            lock (S_Lock)
             {
-                s_index.Containers.Add(container);
+                S_Index.Containers.Add(container);
                 Save();
             }
             Changed?.Invoke(null, parentId);
@@ -102,9 +102,9 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
 
         public static void RenameContainer(Guid id, string name)
         {
-            lock (s_lock)
+            lock (S_Lock)
             {
-                s_index.Containers.First(c => c.Id == id).Name = name;
+                S_Index.Containers.First(c => c.Id == id).Name = name;
                 Save();
             }
             Changed?.Invoke(null, id);
@@ -115,16 +115,16 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
         {
             var ids = new List<Guid> { id };
             Guid parentId;
-            lock (s_lock)
+            lock (S_Lock)
             {
                 for (int i = 0; i < ids.Count; i++)
                 {
                     Guid parent = ids[i];
-                    ids.AddRange(s_index.Containers.Where(c => c.ParentId == parent).Select(c => c.Id));
+                    ids.AddRange(S_Index.Containers.Where(c => c.ParentId == parent).Select(c => c.Id));
                 }
-                parentId = s_index.Containers.First(c => c.Id == id).ParentId;
-                s_index.Containers.RemoveAll(c => ids.Contains(c.Id));
-                s_index.Contents.RemoveAll(c => ids.Contains(c.ContainerId));
+                parentId = S_Index.Containers.First(c => c.Id == id).ParentId;
+                S_Index.Containers.RemoveAll(c => ids.Contains(c.Id));
+                S_Index.Contents.RemoveAll(c => ids.Contains(c.ContainerId));
                 Save();
             }
             foreach (string folder in ids.Select(GetOnlineFolder).Where(Directory.Exists))
@@ -137,8 +137,8 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
         /// </summary>
         public static void QueueUpload(Guid containerId, string path)
         {
-            lock (s_lock)
-                s_uploads.Add((containerId, path));
+            lock (S_Lock)
+                S_Uploads.Add((containerId, path));
         }
 
         /// <summary>
@@ -148,10 +148,10 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
         internal static void UploadQueued()
         {
             List<(Guid ContainerId, string Path)> uploads;
-            lock (s_lock)
+            lock (S_Lock)
             {
-                uploads = s_uploads.ToList();
-                s_uploads.Clear();
+                uploads = S_Uploads.ToList();
+                S_Uploads.Clear();
             }
 
             var targets = new List<(Guid ContainerId, string Path)>();
@@ -163,7 +163,7 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
                 targets.Add((containerId, target));
             }
 
-            lock (s_lock)
+            lock (S_Lock)
             {
                 foreach ((Guid containerId, string target) in targets)
                     Put(containerId, target);
@@ -181,10 +181,10 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
         {
             HashSet<Guid> ids = contentIds.ToHashSet();
             List<HubContent> contents;
-            lock (s_lock)
+            lock (S_Lock)
             {
-                contents = s_index.Contents.Where(c => ids.Contains(c.Id)).ToList();
-                s_downloading.UnionWith(ids);
+                contents = S_Index.Contents.Where(c => ids.Contains(c.Id)).ToList();
+                S_Downloading.UnionWith(ids);
             }
 
             return Task.Run(() =>
@@ -197,33 +197,36 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
                         string target = Path.Combine(localFolder, content.Name);
                         File.Copy(Path.Combine(GetOnlineFolder(content.ContainerId), content.Name), target, true);
                         File.SetLastWriteTimeUtc(target, content.Date);
-                        lock (s_lock)
-                            s_downloading.Remove(content.Id);
+                        lock (S_Lock)
+                            S_Downloading.Remove(content.Id);
                         Changed?.Invoke(null, content.Id);
                     }
                 }
                 finally
                 {
-                    lock (s_lock)
-                        s_downloading.ExceptWith(ids);
+                    lock (S_Lock)
+                        S_Downloading.ExceptWith(ids);
                 }
             });
         }
 
+        /// <summary>Raises Changed with the id, as when a container's sync has finished.</summary>
+        public static void ReportChanged(Guid id) => Changed?.Invoke(null, id);
+
         public static bool IsDownloading(Guid contentId)
         {
-            lock (s_lock)
-                return s_downloading.Contains(contentId);
+            lock (S_Lock)
+                return S_Downloading.Contains(contentId);
         }
 
         /// <summary>Deletes the content's online copy.</summary>
         public static void DeleteContent(Guid id)
         {
             HubContent content;
-            lock (s_lock)
+            lock (S_Lock)
             {
-                content = s_index.Contents.First(c => c.Id == id);
-                s_index.Contents.Remove(content);
+                content = S_Index.Contents.First(c => c.Id == id);
+                S_Index.Contents.Remove(content);
                 Save();
             }
             File.Delete(Path.Combine(GetOnlineFolder(content.ContainerId), content.Name));
@@ -245,7 +248,7 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
                     zip.CreateEntryFromFile(Path.Combine(folder, content.Name), content.Name);
             }
 
-            lock (s_lock)
+            lock (S_Lock)
             {
                 Put(containerId, archive);
                 Save();
@@ -260,11 +263,11 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
         private static void Put(Guid containerId, string onlinePath)
         {
             string name = Path.GetFileName(onlinePath);
-            HubContent content = s_index.Contents.FirstOrDefault(c => c.ContainerId == containerId && c.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            HubContent content = S_Index.Contents.FirstOrDefault(c => c.ContainerId == containerId && c.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
             if (content == null)
             {
                 content = new HubContent { Id = Guid.NewGuid(), Name = name, ContainerId = containerId };
-                s_index.Contents.Add(content);
+                S_Index.Contents.Add(content);
             }
 
             var file = new FileInfo(onlinePath);
@@ -289,6 +292,6 @@ namespace CalsaVel.Vegas.BelrinorHubIntegration
             return index;
         }
 
-        private static void Save() => File.WriteAllText(IndexPath, JsonSerializer.Serialize(s_index));
+        private static void Save() => File.WriteAllText(IndexPath, JsonSerializer.Serialize(S_Index));
     }
 }
