@@ -48,8 +48,13 @@ namespace CalsaVel.Vegas.UnifiedExplorer
             }
         }
 
+        /// <summary>
+        /// Removes the drive's item. The computer node is read again without the drive, so a drive
+        /// that comes back under its name gets a new node, read anew.
+        /// </summary>
         public void RemoveDriveItem(DriveInfo drive, ExplorerItem computerItem)
         {
+            m_fileSystem.Enumerate((FileSystemNode)computerItem.RawData);
             ExplorerItem item = computerItem.Items.FirstOrDefault(child => child.PathPartName == drive.Name);
             if (item != null)
             {

@@ -60,7 +60,8 @@ namespace CalsaVel.MediaSoftware.FileExplorer
 
         /// <summary>
         /// Resolves a typed path part by part from the drives, enumerating each level. Reports ResultOK
-        /// with the path's node, or FileNotFound with the deepest node that exists and its path.
+        /// with the path's node (for a file, the folder that holds it), or FileNotFound with the
+        /// deepest node that exists and its path.
         /// </summary>
         public static void AddPathWorkItem(FileSystem system, string path, Action<PathEnumeratedEventArgs> onFinished)
         {
@@ -82,9 +83,9 @@ namespace CalsaVel.MediaSoftware.FileExplorer
                         args.Node = node;
                         args.ResultPath = node.FullPath;
                         node = part == null ? null : node.Children.FirstOrDefault(child => string.Equals(child.Name, part, StringComparison.OrdinalIgnoreCase));
-                        if (node == null)
+                        if (node == null || node.SpecialType == FileSystemNodeType.File)
                         {
-                            args.Result = part == null ? PathEnumeratedResult.ResultOK : PathEnumeratedResult.FileNotFound;
+                            args.Result = part == null || node != null ? PathEnumeratedResult.ResultOK : PathEnumeratedResult.FileNotFound;
                             break;
                         }
                     }

@@ -30,8 +30,8 @@ namespace CalsaVel.MediaSoftware.FileExplorer
         public List<KeyValuePair<string, string>> Links { get; } = new List<KeyValuePair<string, string>>();
 
         /// <summary>
-        /// Reads the node's children from disk, folders before files, and marks it enumerated. A folder
-        /// that can't be read has no children.
+        /// Reads the node's children from disk, folders before files, and marks it enumerated. A node
+        /// whose path can't be read, whatever the reason, has no children.
         /// </summary>
         public void Enumerate(FileSystemNode node)
         {
@@ -62,7 +62,7 @@ namespace CalsaVel.MediaSoftware.FileExplorer
                     children.AddRange(directory.EnumerateDirectories().Select(d => new FileSystemNode(this, node, FileSystemNodeType.Folder, d.Name, d.FullName)));
                     children.AddRange(directory.EnumerateFiles().Select(f => new FileSystemNode(this, node, FileSystemNodeType.File, f.Name, f.FullName)));
                 }
-                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                catch (Exception)
                 {
                     children.Clear();
                 }
@@ -76,15 +76,23 @@ namespace CalsaVel.MediaSoftware.FileExplorer
         }
 
         /// <summary>
-        /// Renames the file or folder on disk and the node with it.
+        /// Renames the file or folder on disk and the node with it. A name that exists already, an
+        /// empty or invalid name, or a file in use leaves both as they are.
         /// </summary>
         public void Rename(FileSystemNode node, string newName)
         {
             string newPath = Path.Combine(Path.GetDirectoryName(node.FullPath), newName);
-            if (Directory.Exists(node.FullPath))
-                Directory.Move(node.FullPath, newPath);
-            else
-                File.Move(node.FullPath, newPath);
+            try
+            {
+                if (Directory.Exists(node.FullPath))
+                    Directory.Move(node.FullPath, newPath);
+                else
+                    File.Move(node.FullPath, newPath);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
+            {
+                return;
+            }
 
             lock (node)
             {

@@ -1,10 +1,11 @@
 // Stand-in for the host video editor that loads the explorer panel. The host is not rebuilt: its
-// texts are the keys' last parts, its preferences are kept in memory, and its media functions only
-// record each call and write it to the trace.
+// texts are the keys' last parts, its preferences are kept in memory (reset when it is started with
+// /resetprefs), and its media functions only write each call to the trace.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace CalsaVel.Vegas
 {
@@ -31,10 +32,8 @@ namespace CalsaVel.Vegas
 
         public string LongAppName => "Unified Explorer Host";
 
-        public bool IsResetPrefs => false;
-
-        /// <summary>Every media call the panel made, in order, as "Name: path".</summary>
-        public List<string> Calls { get; } = new List<string>();
+        /// <summary>True when the host was started with /resetprefs.</summary>
+        public bool IsResetPrefs => Environment.GetCommandLineArgs().Contains("/resetprefs", StringComparer.OrdinalIgnoreCase);
 
         public bool GetPreference(TPreferenceBOOLType type) => !m_boolPreferences.TryGetValue(type, out bool value) || value;
 
@@ -62,10 +61,7 @@ namespace CalsaVel.Vegas
         private void Record(string call, IEnumerable<string> paths)
         {
             foreach (string path in paths)
-            {
-                Calls.Add($"{call}: {path}");
                 Trace.WriteLine($"Host {call}: {path}");
-            }
         }
     }
 
