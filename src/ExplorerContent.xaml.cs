@@ -1,13 +1,17 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Media;
 using WpfToolkit.Controls;
 using static CalsaVel.Vegas.UnifiedExplorer.ExplorerUserControl.Windows;
 
@@ -37,12 +41,15 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         private bool m_fillPending;
         private PropertyInfo m_sortProperty;
         private bool m_sortDescending;
+        private bool m_sortPending;
 
         public ExplorerContent()
         {
             InitializeComponent();
             SwitchView(ListViewStyle.Detail);
             Toolbar?.SwitchView(ListViewStyle.Detail);
+            SortBy("Name", "Ascending");
+            Toolbar?.UpdateViewMenu("Name", "Ascending");
 
             ExplorerUserControl.Windows.ExplorerContentView = this;
         }
@@ -55,7 +62,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
             ".mp4", ".m4v", ".mov", ".avi", ".wmv", ".mkv", ".mpg", ".mpeg", ".mts", ".m2ts", ".mxf", ".webm", ".flv", ".3gp",
             ".mp3", ".wav", ".aac", ".m4a", ".wma", ".flac", ".ogg", ".aif", ".aiff",
             ".jpg", ".jpeg", ".png", ".bmp", ".gif", ".tif", ".tiff",
-            ".veg", ".lnk",
+            ".veg", ".lnk", ".zip",
         };
 
         /// <summary>
@@ -110,10 +117,31 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
         private void Fill()
         {
-            ContentListView.ItemsSource = m_currentItem?.Items
+            foreach (ExplorerItem item in ContentListView.ItemsSource as List<ExplorerItem> ?? new List<ExplorerItem>())
+                item.PropertyChanged -= Item_PropertyChanged;
+            var items = m_currentItem?.Items
                 .Concat(m_currentItem.FileItems.Where(item => FileExtensions.Contains(Path.GetExtension(item.Location ?? string.Empty).ToLower())))
                 .ToList();
+            items?.ForEach(item => item.PropertyChanged += Item_PropertyChanged);
+            ContentListView.ItemsSource = items;
             ApplySort();
+        }
+
+        /// <summary>
+        /// Sorts again, once on the UI thread, when an item's value of the sort field changes, such as
+        /// the media details that arrive on the loader's thread.
+        /// </summary>
+        private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != m_sortProperty?.Name || m_sortPending)
+                return;
+
+            m_sortPending = true;
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                m_sortPending = false;
+                ApplySort();
+            }));
         }
 
         public void SwitchView(ListViewStyle view)
@@ -202,6 +230,24 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                 ExplorerNavigation.ExpandAndSelectItem(item);
         }
 
+        /// <summary>
+        /// A press on a row's button selects the row first, when it is not selected already, so the
+        /// button acts on its own row.
+        /// </summary>
+        private void Item_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var row = (ListViewItem)sender;
+            for (var element = e.OriginalSource as DependencyObject; element != null && element != row; element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element))
+            {
+                if (element is ButtonBase)
+                {
+                    if (!row.IsSelected)
+                        ContentListView.SelectedItem = row.DataContext;
+                    return;
+                }
+            }
+        }
+
         private void Item_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             var item = (sender as FrameworkElement).DataContext as ExplorerItem;
@@ -234,5 +280,20 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                 e.Handled = true;
             }
         }
+    }
+
+    /// <summary>
+    /// A size as its number of bytes; nothing for a negative size, which folders and drives have.
+    /// </summary>
+    public class FileSizeConverter : IValueConverter
+    {
+        public static FileSizeConverter Instance { get; } = new FileSizeConverter();
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is long size && size >= 0 ? size.ToString(culture) : string.Empty;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 }
