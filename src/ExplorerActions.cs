@@ -110,7 +110,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         /// <summary>
         /// An action that runs onFinished once, at its count-th call; with none to wait for, at once.
         /// </summary>
-        private static Action WhenAllFinished(int count, Action onFinished)
+        internal static Action WhenAllFinished(int count, Action onFinished)
         {
             if (count == 0)
                 onFinished();

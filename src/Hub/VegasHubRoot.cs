@@ -157,15 +157,9 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
         void IExplorerItemImpl.Synchronize(Action onFinished)
         {
             List<HubContainer> containers = HubStore.GetContainers(Guid.Empty);
-            int left = containers.Count;
-            if (left == 0)
-                onFinished();
+            Action containerFinished = ExplorerActions.WhenAllFinished(containers.Count, onFinished);
             foreach (HubContainer container in containers)
-                (CreateFolder(container) as IExplorerItemImpl).Synchronize(() =>
-                {
-                    if (--left == 0)
-                        onFinished();
-                });
+                (CreateFolder(container) as IExplorerItemImpl).Synchronize(containerFinished);
         }
 
         void IExplorerItemImpl.Properties(Action onFinished) => onFinished();
