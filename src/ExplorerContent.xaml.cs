@@ -117,8 +117,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
         private void Fill()
         {
-            foreach (ExplorerItem item in ContentListView.ItemsSource as List<ExplorerItem> ?? new List<ExplorerItem>())
-                item.PropertyChanged -= Item_PropertyChanged;
+            (ContentListView.ItemsSource as List<ExplorerItem>)?.ForEach(item => item.PropertyChanged -= Item_PropertyChanged);
             var items = m_currentItem?.Items
                 .Concat(m_currentItem.FileItems.Where(item => FileExtensions.Contains(Path.GetExtension(item.Location ?? string.Empty).ToLower())))
                 .ToList();
