@@ -107,7 +107,8 @@ namespace CalsaVel.Vegas.UnifiedExplorer
       }
       else if (ExplorerUserControl.Windows.Navigation.IsKeyboardFocusWithin)
       {
-        explorerItem = (sender as Button)!.DataContext as ExplorerItem;
+        // From the keyboard, without a button, the item selected in the tree is used.
+        explorerItem = (sender as Button)?.DataContext as ExplorerItem ?? ExplorerUserControl.Windows.Navigation.LocalNaviListView.SelectedItem as ExplorerItem;
         explorerItem!.Menu.PlacementTarget = sender as Button;
         explorerItem.IsSelected = true;
       }

@@ -222,7 +222,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                         var name = Vegas.LRZ("New Folder");
                         var action = new Action(() =>
                             {
-                                explorerItem.Items.Clear();
+                                explorerItem.Refresh();
 
                                 // Have the TreeViewItem expanded and created to get the name edited
                                 if (explorerItem.Items.Count > 0)

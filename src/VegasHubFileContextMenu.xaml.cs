@@ -155,10 +155,11 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                     if (VegasHubService.IsLoggedIn())
                     {
                         System.Action synchronizeCallBack = () => { };
-                        // Only content-view selected items are synced. The clicked item is not
-                        // included unless it is selected, and an empty selection syncs nothing.
-                        // The loop runs over a copy of the selection.
+                        // The content-view selection is synced; an empty selection means only the
+                        // clicked item. The loop runs over a copy of the selection.
                         var toSync = new System.Collections.Generic.List<ExplorerItem>(ExplorerUserControl.Windows.ExplorerContentView.SelectedItems);
+                        if (toSync.Count == 0)
+                            toSync.Add(explorerItem);
                         foreach (var item in toSync)
                         {
                             // Items already Synced are skipped. Each other item is marked

@@ -160,7 +160,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                     System.Action createCallBack = () =>
                     {
                         explorerItem.IsExpanded = true;
-                        explorerItem.Items.Clear();
+                        explorerItem.Refresh();
                         if (explorerItem.Items.Count > 0)
                         {
                             ExplorerItem newFolder = ExplorerNavigation.FindExplorerItem(explorerItem, element => element.Title == name, true);
