@@ -271,8 +271,13 @@ namespace CalsaVel.Vegas.UnifiedExplorer
             NameEditor_Refresh(sender);
         }
 
+        /// <summary>
+        /// Enter renames; Escape puts the title back first, so the edit is cancelled.
+        /// </summary>
         private void NameEditor_KeyDown(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.Escape && (sender as TextBox)?.DataContext is ExplorerItem item)
+                ((TextBox)sender).Text = item.Title;
             if (e.Key == Key.Enter || e.Key == Key.Escape)
             {
                 NameEditor_Refresh(sender);

@@ -277,10 +277,16 @@ namespace CalsaVel.Vegas.UnifiedExplorer
             return ExplorerNavigation.GetVisibleItems(LocalNaviListView.Items);
         }
 
+        private static bool S_IsNameEditorHandlerRegistered;
+
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             // A class handler runs for every TextBox in the process, not just the name editors.
-            // The handler acts only when the DataContext is an ExplorerItem.
+            // The handler acts only when the DataContext is an ExplorerItem. A class handler can't
+            // be removed, so it is registered once, on the first load.
+            if (S_IsNameEditorHandlerRegistered)
+                return;
+            S_IsNameEditorHandlerRegistered = true;
             EventManager.RegisterClassHandler(typeof(TextBox), TextBox.GotFocusEvent, new RoutedEventHandler(NameEditor_GotFocus));
         }
 
@@ -323,6 +329,9 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                     e.Handled = true;
                     break;
                 case Key.Escape:
+                    // The title is put back first, so the edit is cancelled.
+                    if (sender is TextBox editor && editor.DataContext is ExplorerItem explorerItem)
+                        editor.Text = explorerItem.Title;
                     NameEditor_Refresh(sender);
                     e.Handled = true;
                     break;
@@ -375,6 +384,8 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         /// </summary>
         public void Quit()
         {
+            UnregisterFileSystemWatchers();
+            UnregisterDeviceChangedEvent();
             ExplorerSettings.Save();
             // The items are copied before cleanup so Clear does not disturb the loop.
             var items = LocalNaviListView.Items.OfType<ExplorerItem>().ToList();
@@ -620,10 +631,10 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                 }
 
                 InitializeExcludeList();
-                foreach (DriveInfo drive in DriveInfo.GetDrives())
+                foreach (DriveInfo drive in DriveInfo.GetDrives().Where(drive => drive.IsReady))
                 {
-                    // A drive that fails, such as one that is not ready, ends the loop. Watchers
-                    // added before it stay in the list.
+                    // A drive that is not ready, such as an empty card reader, gets no watcher. Any
+                    // other failure ends the loop; watchers added before it stay in the list.
                     FileSystemWatchers.Add(RegisterFileSystemWatcher(drive.Name));
                 }
             }
@@ -758,12 +769,11 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
         private bool IsHubDownloadPath(string path)
         {
-            // A path with an extension is reduced to its folder, e.g. "D:\Dl\clip.mp4" gives
-            // "D:\Dl"; a path without one is reduced to its last segment, e.g. "D:\Dl\x" gives
-            // "x". The result must equal HubDownloadPath exactly, and the comparison is
-            // case-sensitive.
-            string name = Path.HasExtension(path) ? Path.GetDirectoryName(path).TrimEnd(Path.DirectorySeparatorChar) : Path.GetFileName(path).TrimEnd(Path.DirectorySeparatorChar);
-            return HubDownloadPath == name;
+            // A path with an extension is reduced to its folder, e.g. "D:\Dl\sub\clip.mp4" gives
+            // "D:\Dl\sub"; a path without one stays the folder it names. The folder must be
+            // HubDownloadPath or lie below it, and the comparison is case-sensitive.
+            string name = Path.HasExtension(path) ? Path.GetDirectoryName(path).TrimEnd(Path.DirectorySeparatorChar) : path.TrimEnd(Path.DirectorySeparatorChar);
+            return HubDownloadPath != null && (HubDownloadPath == name || name.StartsWith(HubDownloadPath + Path.DirectorySeparatorChar, StringComparison.Ordinal));
         }
 
         private void InitializeExcludeList()
