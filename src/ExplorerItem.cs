@@ -900,6 +900,10 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                 item.CleanUp();
                 item.RemoveAllChildItems();
             }
+            foreach (var item in FileItems)
+            {
+                item.CleanUp();
+            }
 
             Items.Clear();
             FileItems.Clear();

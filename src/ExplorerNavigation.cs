@@ -226,14 +226,13 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
       foreach (var item in items.OfType<ExplorerItem>())
       {
-        // Descendants of an expanded item are added ahead of the item itself. Collapsed items
-        // contribute only themselves.
+        // Descendants of an expanded item follow the item itself, as the tree shows them.
+        // Collapsed items contribute only themselves.
+        visibleItems.Add(item);
         if (item.Items.Any() && item.IsExpanded)
         {
           visibleItems.AddRange(GetVisibleItems(item.Items));
         }
-
-        visibleItems.Add(item);
       }
       return visibleItems;
     }

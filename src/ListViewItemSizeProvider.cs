@@ -16,7 +16,8 @@ namespace CalsaVel.Vegas.UnifiedExplorer
     {
 
         private System.Drawing.Font font;
-        private System.Drawing.Graphics gr = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
+        // One screen device context serves every provider, as none of them is ever disposed.
+        private static System.Drawing.Graphics gr = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
 
         public ListViewItemSizeProvider(System.Drawing.Font font)
         {

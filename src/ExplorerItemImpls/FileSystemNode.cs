@@ -78,6 +78,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
                 {
                     // If the shortcut can't be resolved or its target is gone, the item falls back
                     // to folder buttons.
+                    m_Menu = S_FileMenu;
                     m_Buttons = new Lazy<DataTemplate>(() =>
                     {
                         return ExplorerUserControl.Windows.Explorer.Resources["FolderButtons"] as DataTemplate;
@@ -279,7 +280,11 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
                     File.Move(sourcePath, destinationPath);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // The user is told why; onFinished still runs, so the views are refreshed.
+                VegasUtilities.InformationDialog.ShowDialogOk(source.DisplayName, ex.Message);
+            }
 
             onFinished();
         }
@@ -303,7 +308,11 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
                     File.Copy(sourcePath, destinationPath);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // The user is told why; onFinished still runs, so the views are refreshed.
+                VegasUtilities.InformationDialog.ShowDialogOk(source.DisplayName, ex.Message);
+            }
 
             onFinished();
         }

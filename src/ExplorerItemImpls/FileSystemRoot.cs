@@ -158,7 +158,11 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
                     System.IO.File.Copy(sourcePath, destinationPath);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // The user is told why; onFinished still runs, so the views are refreshed.
+                VegasUtilities.InformationDialog.ShowDialogOk(source.DisplayName, ex.Message);
+            }
 
             onFinished();
         }
