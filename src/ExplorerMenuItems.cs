@@ -36,10 +36,10 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         // repeated calls follow changes in IsEnabled.
         menuItem.Visibility = menuItem.IsEnabled == true ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
       }
-      UpdateSeperators(explorerItem);
+      UpdateSeparators(explorerItem);
     }
 
-    private static void UpdateSeperators(ExplorerItem explorerItem)
+    private static void UpdateSeparators(ExplorerItem explorerItem)
     {
       // Separators collapsed by an earlier pass are shown again first, so each pass decides from
       // the current entries.

@@ -223,7 +223,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
             return ExplorerNavigation.FindRelatedExplorerItemByPath(LocalNaviListView.Items, item);
         }
 
-        private bool IsUnionKeyMod()
+        private bool IsShiftOrCtrlDown()
         {
             // Shift or Ctrl held turns off type-ahead. Alt is not checked.
             return (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)) ||
@@ -245,7 +245,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                 return;
             }
 
-            if (ExplorerNavigation.IsAlphabetOrDigit(e) && !IsUnionKeyMod())
+            if (ExplorerNavigation.IsAlphabetOrDigit(e) && !IsShiftOrCtrlDown())
             {
                 // For letter and digit keys the virtual-key code equals the uppercase ASCII
                 // character, e.g. Key.A gives 0x41, which is "A". The search string is therefore
