@@ -101,9 +101,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                         // A path root such as \\server\share parses as a UNC URI. A drive root
                         // such as C:\ does not and is checked with DriveInfo instead.
                         var uri = new Uri(rootPath, UriKind.Absolute);
-                        var isUnc = uri.IsUnc;
-
-                        if (!isUnc)
+                        if (!uri.IsUnc)
                         {
                             DriveInfo driveInfo = new DriveInfo(rootPath);
                             if (driveInfo.DriveType == DriveType.Network)
@@ -507,9 +505,8 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                 }
                 if (this.m_IsExpanded == true)
                 {
-                    // The count is discarded. Reading Items here is what queues enumeration once
-                    // the node is expanded.
-                    var count = this.Items.Count();
+                    // Reading Items here is what queues enumeration once the node is expanded.
+                    _ = this.Items;
                 }
             }
         }

@@ -93,7 +93,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         if (sender is Button button)
         {
           explorerItem = button.DataContext as ExplorerItem;
-          explorerItem!.Menu.PlacementTarget = sender as Button;
+          explorerItem!.Menu.PlacementTarget = button;
         }
         else
         {

@@ -44,14 +44,12 @@ namespace CalsaVel.Vegas.UnifiedExplorer
       // Empty parts are dropped. "C:\Videos\clip" gives "C:\", "Videos", "clip", and joining them
       // yields "C:\\Videos\clip".
       string[] parts = path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
-      List<string> itemParts = PathPartsToItemList(parts);
-
-      return itemParts;
+      return PathPartsToItemList(parts);
     }
     public static string GetNavigationPath(string systempath)
     {
       List<string> parts = GetPathParts(systempath);
-      return string.Join("\\", parts.ToArray());
+      return string.Join("\\", parts);
     }
 
     public static List<string> PathPartsToItemList(string[] pathparts)

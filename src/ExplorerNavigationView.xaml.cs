@@ -349,7 +349,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                     // The editor is filled from Title on every focus, so text left from an earlier
                     // edit is dropped. SelectAll makes typing replace the whole name.
                     txtEditor.Text = explorerItem.Title;
-                    txtEditor?.SelectAll();
+                    txtEditor.SelectAll();
                 }
             }
         }

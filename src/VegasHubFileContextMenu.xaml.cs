@@ -207,8 +207,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer
                 selectedItems.Add(explorerItem);
             }
 
-            System.Action removeChildCallBack;
-            removeChildCallBack = async () =>
+            System.Action removeChildCallBack = async () =>
             {
                 explorerItem.IsExpanded = false;
                 explorerItem.IsSelected = false;

@@ -281,10 +281,9 @@ namespace CalsaVel.Vegas.UnifiedExplorer
             // instead.
             bool updateParent = usedFromTreeView & online;
 
-            System.Action removeChildCallBack;
             // The lambda captures updateParent as a variable, not a value. Resetting it further
             // down changes which node this callback refreshes.
-            removeChildCallBack = async () =>
+            System.Action removeChildCallBack = async () =>
             {
                 explorerItem.IsExpanded = false;
                 explorerItem.IsSelected = false;

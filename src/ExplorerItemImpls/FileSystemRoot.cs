@@ -47,7 +47,7 @@ namespace CalsaVel.Vegas.UnifiedExplorer.ExplorerItemImpls
         /// </summary>
         string IExplorerItemImpl.DisplayName => Vegas.LRZ("UnifiedExplorer.Title.Explorer");
         ExplorerUserControl.FileType IExplorerItemImpl.FileType => ExplorerUserControl.FileType.Folder;
-        string IExplorerItemImpl.TypeName => $"Explorer";
+        string IExplorerItemImpl.TypeName => "Explorer";
         bool IExplorerItemImpl.IsRenamable => false;
         bool IExplorerItemImpl.IsDeletable => false;
         bool IExplorerItemImpl.CanCreate => false;
