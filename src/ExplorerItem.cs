@@ -42,8 +42,8 @@ namespace CalsaVel.Vegas.UnifiedExplorer
         /// </summary>
         private bool m_IsAutoArchiveEnabled = ExplorerSettings.Instance.IsAutoArchiveEnabled;
 
-        private Visibility m_Visibility = Visibility.Collapsed;
-        private Visibility m_VisibilityLV = Visibility.Collapsed;
+        private Visibility m_NameEditorVisibility = Visibility.Collapsed;
+        private Visibility m_NameEditorVisibilityLV = Visibility.Collapsed;
 
         private readonly object m_lock = new object();
 
@@ -565,26 +565,26 @@ namespace CalsaVel.Vegas.UnifiedExplorer
 
         public Visibility NameEditorVisibility
         {
-            get { return m_Visibility; }
+            get { return m_NameEditorVisibility; }
             set
             {
-                if (m_Visibility == value)
+                if (m_NameEditorVisibility == value)
                     return;
 
-                m_Visibility = value;
+                m_NameEditorVisibility = value;
                 OnPropertyChanged(nameof(NameEditorVisibility));
             }
         }
 
         public Visibility NameEditorVisibilityLV
         {
-            get { return m_VisibilityLV; }
+            get { return m_NameEditorVisibilityLV; }
             set
             {
-                if (m_VisibilityLV == value)
+                if (m_NameEditorVisibilityLV == value)
                     return;
 
-                m_VisibilityLV = value;
+                m_NameEditorVisibilityLV = value;
                 OnPropertyChanged(nameof(NameEditorVisibilityLV));
             }
         }
